@@ -28,7 +28,7 @@ namespace RROnlineInstaller
 
                 System.Windows.Application.Current.Resources.MergedDictionaries.Add(langRd);
 
-                if (Startup.m_bSilentMode)
+                if (RROnlineInstaller.Startup.m_bSilentMode)
                 {
                     // Hidden, not closed, so the window keeps the application running.
                     Main.Hide();
