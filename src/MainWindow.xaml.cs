@@ -351,7 +351,7 @@ namespace RROnlineInstaller
             try
             {
                 //======== Open Folder : CommonApplicationData\BRARIBEX ========
-                String strProgramDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\HTC";
+                String strProgramDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\BRARIBEX";
                 int nRet = await Task.Run(() => { return CommonFunction.OpenFolderAccessRight(strProgramDataFolder); });
                 // ShellExecute reports success with values above 32, and smaller values are error
                 // codes. A failure here is only logged and does not stop the install.
@@ -603,7 +603,7 @@ namespace RROnlineInstaller
             try
             {
                 //======== Open Folder : CommonApplicationData\BRARIBEX ========
-                String strProgramDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\HTC";
+                String strProgramDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\BRARIBEX";
                 int nRet = await Task.Run(() => { return CommonFunction.OpenFolderAccessRight(strProgramDataFolder); });
                 if (nRet > 32)
                     WriteLog(String.Format("ShellExecute ICACLS success on {0}, Return Code = {1}", strProgramDataFolder, nRet));
@@ -944,7 +944,8 @@ namespace RROnlineInstaller
                 WriteLog("Fail to uninstall RR server, please check troubleshooting and try again.");
             }
 
-            Application.Current.Shutdown();
+            Dispatcher.Invoke(DispatcherPriority.Background,
+                new Action(delegate { Application.Current.Shutdown(); }));
         }
 
         //======== RRInstaller CLOSE Function ========
