@@ -49,15 +49,15 @@ namespace RROnlineInstaller
                 switch (htmlColor.Length)
                 {
                     case 3:
-                        r = byte.Parse(htmlColor.Substring(0, 1), System.Globalization.NumberStyles.HexNumber);
-                        g = byte.Parse(htmlColor.Substring(1, 1), System.Globalization.NumberStyles.HexNumber);
-                        b = byte.Parse(htmlColor.Substring(2, 1), System.Globalization.NumberStyles.HexNumber);
+                        r = byte.Parse(new string(htmlColor[0], 2), System.Globalization.NumberStyles.HexNumber);
+                        g = byte.Parse(new string(htmlColor[1], 2), System.Globalization.NumberStyles.HexNumber);
+                        b = byte.Parse(new string(htmlColor[2], 2), System.Globalization.NumberStyles.HexNumber);
                         break;
                     case 4:
-                        a = byte.Parse(htmlColor.Substring(0, 1), System.Globalization.NumberStyles.HexNumber);
-                        r = byte.Parse(htmlColor.Substring(1, 1), System.Globalization.NumberStyles.HexNumber);
-                        g = byte.Parse(htmlColor.Substring(2, 1), System.Globalization.NumberStyles.HexNumber);
-                        b = byte.Parse(htmlColor.Substring(3, 1), System.Globalization.NumberStyles.HexNumber);
+                        a = byte.Parse(new string(htmlColor[0], 2), System.Globalization.NumberStyles.HexNumber);
+                        r = byte.Parse(new string(htmlColor[1], 2), System.Globalization.NumberStyles.HexNumber);
+                        g = byte.Parse(new string(htmlColor[2], 2), System.Globalization.NumberStyles.HexNumber);
+                        b = byte.Parse(new string(htmlColor[3], 2), System.Globalization.NumberStyles.HexNumber);
                         break;
                     case 6:
                         r = byte.Parse(htmlColor.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);

@@ -272,12 +272,9 @@ namespace RROnlineInstaller
 
         private async void StartInstall()
         {
-            // The timer is created once and reused across retries. Every failure path disposes it
-            // before showing the error page.
-            if (timerFakeProcessForCopyFile == null)
-            {
-                timerFakeProcessForCopyFile = new Timer(new System.Threading.TimerCallback(timerIncreaseProgress), null, 1000, 0);
-            }
+            // A new timer is made on every start, retries included, because every failure path
+            // disposes the last one before showing the error page. It adds 1 each second.
+            timerFakeProcessForCopyFile = new Timer(new System.Threading.TimerCallback(timerIncreaseProgress), null, 1000, 1000);
 
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
@@ -495,7 +492,7 @@ namespace RROnlineInstaller
                     {
                         WriteLog("RRUpdateManager launch success.");
                         WriteLog(string.Format("RRUpdateManager exit = {0}", exitCode));
-                        bResult = true;
+                        bResult = (exitCode == 0);
                     }
 
                     return bResult;
@@ -724,7 +721,7 @@ namespace RROnlineInstaller
                     {
                         WriteLog("RRUpdateManager launch success.");
                         WriteLog(string.Format("RRUpdateManager exit = {0}", exitCode));
-                        bResult = true;
+                        bResult = (exitCode == 0);
                     }
 
                     return bResult;
@@ -1262,7 +1259,7 @@ namespace RROnlineInstaller
         /// <summary>
         /// Reads the OpenVR paths file and scans each runtime folder's bin tree for vrserver.exe.
         /// It returns an empty string if the file, the folder or the executable is missing. A
-        /// runtime folder without a bin subfolder throws, which is logged here.
+        /// runtime folder without a bin subfolder is passed over, and the next one is checked.
         /// </summary>
         String GetSteamVRPath()
         {
@@ -1282,7 +1279,7 @@ namespace RROnlineInstaller
                     foreach (var runtimePath in runtime)//先檢查上次內容裡的steamvr的路徑
                     {
                         String strTempPath = runtimePath.ToString();
-                        if (!String.IsNullOrEmpty(strTempPath) && Directory.Exists(strTempPath))
+                        if (!String.IsNullOrEmpty(strTempPath) && Directory.Exists(Path.Combine(strTempPath, "bin")))
                         {
                             foreach (String strExeFile in Directory.GetFiles(Path.Combine(strTempPath, "bin"), "*.exe", SearchOption.AllDirectories))
                             {

@@ -188,7 +188,7 @@ namespace RROnlineInstaller
                 }
                 else if (culture.TwoLetterISOLanguageName == "es")
                 {
-                    if (culture.Name == "es-US")
+                    if (System.Threading.Thread.CurrentThread.CurrentUICulture.Name == "es-US")
                     {
                         strLang = "es-US";
                     }
