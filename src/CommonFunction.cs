@@ -42,10 +42,10 @@ namespace RROnlineInstaller
             try
             {
                 htmlColor = htmlColor.Replace("#", "");
-                byte a = (byte)(255);
-                byte r = (byte)(0);
-                byte g = (byte)(0);
-                byte b = (byte)(0);
+                byte a = 255;
+                byte r = 0;
+                byte g = 0;
+                byte b = 0;
                 switch (htmlColor.Length)
                 {
                     case 3:
@@ -75,7 +75,7 @@ namespace RROnlineInstaller
             }
             catch(Exception ex)
             {
-                return Color.FromArgb((byte)(255), (byte)(0), (byte)(0), (byte)(0));
+                return Color.FromArgb(255, 0, 0, 0);
             }
         }
 
@@ -83,9 +83,7 @@ namespace RROnlineInstaller
         {
             try
             {
-                String htmlColor = string.Empty;
-                htmlColor = String.Format("#{0:X2}{1:X2}{2:X2}", bg_color.R, bg_color.G, bg_color.B);
-                return htmlColor;
+                return String.Format("#{0:X2}{1:X2}{2:X2}", bg_color.R, bg_color.G, bg_color.B);
             }
             catch(Exception ex)
             {
@@ -119,7 +117,6 @@ namespace RROnlineInstaller
             System.Array arrProcess = System.Diagnostics.Process.GetProcessesByName(strName);
             for (int i = 0; i < arrProcess.Length; i++)
             {
-                var p = arrProcess.GetValue(i);
                 bret = true;
                 break;
             }
@@ -131,13 +128,12 @@ namespace RROnlineInstaller
             try
             {
                 string strExeFile = "ICACLS.exe";
-                string strParameter = string.Empty;
                 string strSafePath = (strFolderPath ?? string.Empty).Replace("\"", string.Empty);
                 if (strSafePath.EndsWith("\\"))
                 {
                     strSafePath += "\\";
                 }
-                strParameter = string.Format("\"{0}\" /grant \"*S-1-5-32-545\":(OI)(CI)F /inheritance:e", strSafePath);
+                string strParameter = string.Format("\"{0}\" /grant \"*S-1-5-32-545\":(OI)(CI)F /inheritance:e", strSafePath);
                 return (int)ShellExecute(IntPtr.Zero, null, strExeFile, strParameter, null, 0);
             }
             catch (Exception ex)
