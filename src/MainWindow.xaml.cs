@@ -209,7 +209,7 @@ namespace RROnlineInstaller
         }
 
         //======== Create Shortcut Function ========
-        private bool CreateShortCut(string strShortcutFilename, string strLaunchFullPath, string strParam, string strWorkingDir, string strDescription, string strIconFilePath, Environment.SpecialFolder strType)
+        private bool CreateShortCut(string strShortcutFilename, string strLaunchFullPath, string strParam, string strWorkingDir, string strDescription, string strIconFilePath, Environment.SpecialFolder folderType)
         {
             WriteLog("Create Shortcut : " + strShortcutFilename);
             WriteLog("\t\tLaunch File : " + strLaunchFullPath);
@@ -217,16 +217,16 @@ namespace RROnlineInstaller
             WriteLog("\t\tWorking Dir : " + strWorkingDir);
             WriteLog("\t\tDescription : " + strDescription);
             WriteLog("\t\tIcon Path : " + strIconFilePath);
-            WriteLog("\t\tType : " + Environment.GetFolderPath(strType));
+            WriteLog("\t\tType : " + Environment.GetFolderPath(folderType));
 
-            var desktopPath = Environment.GetFolderPath(strType);
-            if (String.IsNullOrEmpty(desktopPath))
+            var shortcutFolder = Environment.GetFolderPath(folderType);
+            if (String.IsNullOrEmpty(shortcutFolder))
             {
-                WriteLog("CreateShortcut Fail : Fail to GetSpecialFolderPath, Type = " + desktopPath);
+                WriteLog("CreateShortcut Fail : Fail to GetSpecialFolderPath, Type = " + shortcutFolder);
                 return false;
             }
 
-            String shortcutLocation = desktopPath + "\\" + strShortcutFilename;
+            String shortcutLocation = shortcutFolder + "\\" + strShortcutFilename;
             WshShell shell = new WshShell();
             IWshShortcut shortcut = shell.CreateShortcut(shortcutLocation) as IWshShortcut;
             if (shortcut != null)
@@ -246,12 +246,12 @@ namespace RROnlineInstaller
         //======== LaunchRRConsole (launch）========
         protected void LaunchRRConsole()
         {
-            String vbsInstallerFolder = String.Empty;
-            Registry.GetRegistryValueLM(@"SOFTWARE\Wow6432Node\BraribexViveRR", "AppPath", ref vbsInstallerFolder);
-            String vbsInstallerExecPath = vbsInstallerFolder + "\\RRConsole" + "\\RRConsole.exe";
+            String strInstallFolder = String.Empty;
+            Registry.GetRegistryValueLM(@"SOFTWARE\Wow6432Node\BraribexViveRR", "AppPath", ref strInstallFolder);
+            String strVbsConsoleExecPath = strInstallFolder + "\\RRConsole" + "\\RRConsole.exe";
 
             //=== Launch RRConsole.exe ===
-            Process process = Process.Start(new ProcessStartInfo(vbsInstallerExecPath));
+            Process process = Process.Start(new ProcessStartInfo(strVbsConsoleExecPath));
             if (process != null)
             {
                 WriteLog("Prepare launch OK.");
@@ -262,7 +262,7 @@ namespace RROnlineInstaller
             }
             else
             {
-                var strLog = string.Format("Fail to launch {0})", vbsInstallerExecPath);
+                var strLog = string.Format("Fail to launch {0})", strVbsConsoleExecPath);
                 WriteLog(strLog);
             }
 
@@ -274,7 +274,7 @@ namespace RROnlineInstaller
         {
             // A new timer is made on every start, retries included, because every failure path
             // disposes the last one before showing the error page. It adds 1 each second.
-            timerFakeProcessForCopyFile = new Timer(new System.Threading.TimerCallback(timerIncreaseProgress), null, 1000, 1000);
+            timerFakeProcessForCopyFile = new Timer(timerIncreaseProgress, null, 1000, 1000);
 
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
@@ -811,7 +811,7 @@ namespace RROnlineInstaller
 
             Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
-                Install_ProgressBar.Value = (double)m_nProgress;
+                Install_ProgressBar.Value = m_nProgress;
             }));
         }
 
@@ -924,15 +924,15 @@ namespace RROnlineInstaller
             String strInstallFolder = String.Empty;
             Registry.GetRegistryValueLM(@"SOFTWARE\WOW6432Node\BraribexViveRR", "AppPath", ref strInstallFolder);
             WriteLog("Installed folder : " + strInstallFolder);
-            var strBatDir = strInstallFolder + @"\Uninstall";
-            var strBatPath = strBatDir + @"\VBSUninstaller.exe";
-            var strBatPara = "-uninstall";
+            var strUninstallerDir = strInstallFolder + @"\Uninstall";
+            var strUninstallerPath = strUninstallerDir + @"\VBSUninstaller.exe";
+            var strUninstallerPara = "-uninstall";
 
-            WriteLog("Launch folder : " + strBatDir);
-            WriteLog("Launch path : " + strBatPath);
-            WriteLog("Launch param : " + strBatPara);
+            WriteLog("Launch folder : " + strUninstallerDir);
+            WriteLog("Launch path : " + strUninstallerPath);
+            WriteLog("Launch param : " + strUninstallerPara);
 
-            if (Process.Start(new ProcessStartInfo(strBatPath) { Arguments = strBatPara }) != null)
+            if (Process.Start(new ProcessStartInfo(strUninstallerPath) { Arguments = strUninstallerPara }) != null)
             {
                 WriteLog("Launch RRInstaller -uninstall with  OK.");
             }
@@ -1008,11 +1008,11 @@ namespace RROnlineInstaller
         private void agreeCheckBox_Click(object sender, RoutedEventArgs e)
         {
             WriteLog("Agree CheckBox Click");
-            CheckBox tempTb = sender as CheckBox;
+            CheckBox checkBox = sender as CheckBox;
 
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
-                MainPanelInstallBtn.IsEnabled = tempTb.IsChecked.Value;
+                MainPanelInstallBtn.IsEnabled = checkBox.IsChecked.Value;
             }));
         }
 
@@ -1106,12 +1106,10 @@ namespace RROnlineInstaller
         /// </summary>
         private void CreateRichText(RichTextBox richTextbox, string strText, int[] arnButtonNumber = null)
         {
-            List<HyperLinkStructure> m_ListHyperLinkStructure = new List<HyperLinkStructure>();
+            List<HyperLinkStructure> listLink = new List<HyperLinkStructure>();
 
             String workingString = strText;
             int startPos = 0;
-            int nId = 0;
-            startPos = 0;
             while (true)
             {
                 int nLinkStart = workingString.IndexOf("%LINK:", startPos);
@@ -1132,7 +1130,7 @@ namespace RROnlineInstaller
                 // 6 = 8. Once the markers are stripped, "here" covers 4..8, with 8 exclusive, in
                 // "See here now".
                 tempLink.nEnd = nLinkEnd - 6;
-                m_ListHyperLinkStructure.Add(tempLink);
+                listLink.Add(tempLink);
 
                 // The closing marker is removed first because it comes later in the string.
                 // Removing it does not shift nLinkStart, so the second Remove still hits the right
@@ -1147,18 +1145,18 @@ namespace RROnlineInstaller
             {
                 // Link numbers pair with links by position. If the counts differ, the method
                 // returns before adding any paragraph, so the box keeps whatever it showed before.
-                if (m_ListHyperLinkStructure.Count != arnButtonNumber.Length)
+                if (listLink.Count != arnButtonNumber.Length)
                 {
                     WriteLog("Wording link number doesn't match button number count");
                     return;
                 }
 
                 //轉換link number
-                for (int i = 0; i < m_ListHyperLinkStructure.Count; i++)
+                for (int i = 0; i < listLink.Count; i++)
                 {
-                    HyperLinkStructure link = m_ListHyperLinkStructure[i];
+                    HyperLinkStructure link = listLink[i];
                     link.nLinkNum = arnButtonNumber[i];
-                    m_ListHyperLinkStructure[i] = link;
+                    listLink[i] = link;
                 }
             }
 
@@ -1173,34 +1171,33 @@ namespace RROnlineInstaller
             // length.
             while (startPos != workingString.Length)
             {
-                if (m_ListHyperLinkStructure.Count != 0)
+                if (listLink.Count != 0)
                 {
-                    HyperLinkStructure group = m_ListHyperLinkStructure[0];
+                    HyperLinkStructure link = listLink[0];
 
                     // No leading run is added when a link starts right where the previous one
                     // ended, or at the very start.
-                    if (group.nStart > startPos)
+                    if (link.nStart > startPos)
                     {
-                        Run run = new Run(workingString.Substring(startPos, group.nStart - startPos));
+                        Run run = new Run(workingString.Substring(startPos, link.nStart - startPos));
                         run.Foreground = new SolidColorBrush(CommonFunction.ColorFromString("#B6C3D6"));
                         paragraph.Inlines.Add(run);
                     }
 
                     Hyperlink hyperlink = new Hyperlink();
                     hyperlink.IsEnabled = true;
-                    workingString.Substring(group.nStart, group.nEnd - group.nStart);
-                    hyperlink.Inlines.Add(workingString.Substring(group.nStart, group.nEnd - group.nStart));
+                    hyperlink.Inlines.Add(workingString.Substring(link.nStart, link.nEnd - link.nStart));
                     hyperlink.NavigateUri = new Uri(@"https://www.vendor.example/tw/");
                     // The address set above is only there so the hyperlink can raise
                     // RequestNavigate. Where a click leads is decided by the link number passed to
                     // LinkEventTrigger.
-                    hyperlink.RequestNavigate += (sender, args) => LinkEventTrigger(Convert.ToInt32(group.nLinkNum));
+                    hyperlink.RequestNavigate += (sender, args) => LinkEventTrigger(link.nLinkNum);
                     hyperlink.Style = this.FindResource("HyperLinkStyle") as Style;
                     paragraph.Inlines.Add(hyperlink);
 
-                    startPos = group.nEnd;
+                    startPos = link.nEnd;
 
-                    m_ListHyperLinkStructure.RemoveAt(0);
+                    listLink.RemoveAt(0);
                 }
                 else
                 {
@@ -1265,15 +1262,15 @@ namespace RROnlineInstaller
         {
             //SteamVR安裝路徑在openvr/openvrpaths.vrpath(第一個runtime/0)
             //C:\Users\[user]\AppData\Local\openvr\openvrpaths.vrpath
-            String iniPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\openvr\openvrpaths.vrpath";
+            String openvrPathsFile = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\openvr\openvrpaths.vrpath";
             String steamvrPath = String.Empty;
-            if (File.Exists(iniPath))
+            if (File.Exists(openvrPathsFile))
             {
                 try
                 {
                     // The file is JSON whose "runtime" array lists runtime folders, and each one
                     // is checked.
-                    var jObject = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(iniPath));
+                    var jObject = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(openvrPathsFile));
                     var runtime = jObject.GetValue("runtime") as Newtonsoft.Json.Linq.JArray;
                     List<String> strPaths = new List<String>();
                     foreach (var runtimePath in runtime)//先檢查上次內容裡的steamvr的路徑
@@ -1300,7 +1297,7 @@ namespace RROnlineInstaller
             }
             else
             {
-                WriteLog(String.Format("config file [{0}] not found", iniPath));
+                WriteLog(String.Format("config file [{0}] not found", openvrPathsFile));
             }
 
             return steamvrPath;
