@@ -22,9 +22,7 @@ namespace RROnlineInstaller
 
                 MainWindow Main = new MainWindow();
 
-                ResourceDictionary langRd = null;
-
-                langRd = LoadComponent(new Uri("/RROnlineInstaller;component/Lang/en.xaml", UriKind.Relative)) as ResourceDictionary;
+                ResourceDictionary langRd = LoadComponent(new Uri("/RROnlineInstaller;component/Lang/en.xaml", UriKind.Relative)) as ResourceDictionary;
 
                 System.Windows.Application.Current.Resources.MergedDictionaries.Add(langRd);
 

@@ -50,8 +50,7 @@ namespace RROnlineInstaller
 
             for (int i = 0; i < args.Length; i++)
             {
-                string strTemp = args[i];
-                strTemp = strTemp.ToLower();
+                string strTemp = args[i].ToLower();
                 if ((string.Compare(strTemp, "-uninstall") == 0) || (string.Compare(strTemp, "/uninstall") == 0))
                 {
                     m_bUninstall = true;
@@ -86,8 +85,8 @@ namespace RROnlineInstaller
                     bLatinLanguage = false;
                 }
 
-                _Image_path = System.AppDomain.CurrentDomain.BaseDirectory + $"Assets\\";
-                strConfigPath = System.AppDomain.CurrentDomain.BaseDirectory + $"Config\\";
+                _Image_path = System.AppDomain.CurrentDomain.BaseDirectory + "Assets\\";
+                strConfigPath = System.AppDomain.CurrentDomain.BaseDirectory + "Config\\";
 
                 string strProgramDataFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\BRARIBEX";
                 System.IO.Directory.CreateDirectory(strProgramDataFolder);
@@ -107,8 +106,7 @@ namespace RROnlineInstaller
                 s_Mutex = new System.Threading.Mutex(true, str_Guid, out bIsNewInstance);
                 if (!s_Mutex.WaitOne(0, false))
                 {
-                    IntPtr Hwnd = IntPtr.Zero;
-                    Hwnd = FindWindow(null, "RROnlineInstaller");
+                    IntPtr Hwnd = FindWindow(null, "RROnlineInstaller");
                     if (Hwnd != IntPtr.Zero)
                     {
                         SetForegroundWindow(Hwnd);
