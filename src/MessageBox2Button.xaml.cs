@@ -86,8 +86,6 @@ namespace RROnlineInstaller
 
             while (true)
             {
-                nIndex = 0;
-
                 nIndex = text.IndexOf("%LINK:");
                 if (nIndex < 0)
                     break;
@@ -95,21 +93,21 @@ namespace RROnlineInstaller
                 // Searches for the closing marker after the opening one. If none is found, IndexOf
                 // returns -1 and the check below stops parsing, so that marker and any later ones
                 // stay as literal text.
-                int nIndexOf = text.IndexOf("%$", nIndex + 6);
+                int nLinkEnd = text.IndexOf("%$", nIndex + 6);
 
-                if (nIndexOf < nIndex + 6)
+                if (nLinkEnd < nIndex + 6)
                     break;
 
                 HyperLinkStructure info = new HyperLinkStructure();
                 info.nStart = nIndex;
                 // Positions refer to the text once both markers are removed. For "ab%LINK:cd%$ef",
-                // nIndex is 2 and nIndexOf is 10, so nEnd is 4 and "cd" spans 2..4 of "abcdef".
-                info.nEnd = nIndexOf - 6;
+                // nIndex is 2 and nLinkEnd is 10, so nEnd is 4 and "cd" spans 2..4 of "abcdef".
+                info.nEnd = nLinkEnd - 6;
                 listLink.Add(info);
 
                 // The closing marker is removed first so nIndex stays valid. Removing the opening
-                // marker first would shift nIndexOf left by 6.
-                text = text.Remove(nIndexOf, 2);
+                // marker first would shift nLinkEnd left by 6.
+                text = text.Remove(nLinkEnd, 2);
 
                 text = text.Remove(nIndex, 6);
             }
@@ -159,7 +157,7 @@ namespace RROnlineInstaller
                         // info is declared inside the loop, so each handler captures its own copy
                         // and its own link number. Without arnButtonNumber, nLinkNum stays 0 and
                         // the click hits the default case.
-                        LinkEventTrigger(Convert.ToInt32(info.nLinkNum));
+                        LinkEventTrigger(info.nLinkNum);
                     };
                     hyperLink.Style = FindResource("HyperLinkStyle") as Style;
                     paragraph.Inlines.Add(hyperLink);
@@ -263,9 +261,9 @@ namespace RROnlineInstaller
         /// </summary>
         private void messageboxText_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            var temp = sender as RichTextBox;
-            if (null != temp)
-                temp.Cursor = System.Windows.Input.Cursors.Arrow;
+            var richTextBox = sender as RichTextBox;
+            if (null != richTextBox)
+                richTextBox.Cursor = System.Windows.Input.Cursors.Arrow;
         }
    }
 }
