@@ -73,7 +73,7 @@ namespace RROnlineInstaller
                 }
                 return Color.FromArgb(a, r, g, b);
             }
-            catch(Exception ex)
+            catch(Exception)
             {
                 return Color.FromArgb(255, 0, 0, 0);
             }
@@ -85,7 +85,7 @@ namespace RROnlineInstaller
             {
                 return String.Format("#{0:X2}{1:X2}{2:X2}", bg_color.R, bg_color.G, bg_color.B);
             }
-            catch(Exception ex)
+            catch(Exception)
             {
                 return "#FFFF00";
             }
@@ -104,7 +104,7 @@ namespace RROnlineInstaller
                 sender.Source = new System.Windows.Media.Imaging.BitmapImage(uriSource);
                 return true;
             }
-            catch(Exception ex)
+            catch(Exception)
             {
                 return false;
             }
@@ -136,7 +136,7 @@ namespace RROnlineInstaller
                 string strParameter = string.Format("\"{0}\" /grant \"*S-1-5-32-545\":(OI)(CI)F /inheritance:e", strSafePath);
                 return (int)ShellExecute(IntPtr.Zero, null, strExeFile, strParameter, null, 0);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return -1;
             }

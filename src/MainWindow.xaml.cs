@@ -296,7 +296,7 @@ namespace RROnlineInstaller
                         throw new Exception("SteamVr doesn't exist.");
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     WriteLog("SteamVr doesn't exist.");
                     timerFakeProcessForCopyFile.Dispose();
@@ -329,7 +329,7 @@ namespace RROnlineInstaller
                     throw new Exception("Fail to copy updater folder.");
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 timerFakeProcessForCopyFile.Dispose();
                 this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
@@ -373,7 +373,7 @@ namespace RROnlineInstaller
                 else
                     WriteLog(String.Format("ShellExecute ICACLS fail on {0}, Return Code = {1}", strUpdaterTempFolder, nRet));
             }
-            catch (Exception e) { }
+            catch (Exception) { }
             WriteLog("Open access right folder complete.");
 
 
@@ -401,7 +401,7 @@ namespace RROnlineInstaller
                         throw new Exception("Fail to download.");
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     WriteLog(String.Format("Fail to download. [ExitCode:{0}]", nExitCode));
                     timerFakeProcessForCopyFile.Dispose();
@@ -443,7 +443,7 @@ namespace RROnlineInstaller
                     throw new Exception("Fail to download.");
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 WriteLog("Fail to download.");
                 timerFakeProcessForCopyFile.Dispose();
@@ -502,7 +502,7 @@ namespace RROnlineInstaller
                     throw new Exception("Fail to launch RRUpdateManager.");
                 }
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 WriteLog("Fail to launch RRUpdateManager.");
                 timerFakeProcessForCopyFile.Dispose();
@@ -564,7 +564,7 @@ namespace RROnlineInstaller
                     if (!File.Exists(GetSteamVRPath()))
                         throw new Exception("SteamVr doesn't exist.");
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     WriteLog("SteamVr doesn't exist.");
 
@@ -587,7 +587,7 @@ namespace RROnlineInstaller
                     throw new Exception("Fail to copy updater folder.");
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 Dispatcher.Invoke(DispatcherPriority.Background,
                     new Action(delegate { Application.Current.Shutdown(); }));
@@ -623,7 +623,7 @@ namespace RROnlineInstaller
                 else
                     WriteLog(String.Format("ShellExecute ICACLS fail on {0}, Return Code = {1}", strUpdaterTempFolder, nRet));
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 Dispatcher.Invoke(DispatcherPriority.Background,
                     new Action(delegate { Application.Current.Shutdown(); }));
@@ -649,7 +649,7 @@ namespace RROnlineInstaller
                         throw new Exception("Fail to download.");
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     WriteLog(String.Format("Fail to download. [ExitCode:{0}]", nExitCode));
                     if (nExitCode == 3 || nExitCode == 5)
@@ -680,7 +680,7 @@ namespace RROnlineInstaller
                     throw new Exception("Fail to download.");
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 WriteLog("Fail to download.");
 
@@ -731,7 +731,7 @@ namespace RROnlineInstaller
                     throw new Exception("Fail to launch RRUpdateManager.");
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 WriteLog("Fail to launch RRUpdateManager.");
 
@@ -853,7 +853,7 @@ namespace RROnlineInstaller
                                 WriteLog("Copy file from " + newPath + " to " + strDestFilePath);
                             }
                         }
-                        catch (IOException ioe)
+                        catch (IOException)
                         {
                             WriteLog("Copy file exception at : " + newPath.Replace(strSrcFolder, strDestFolder));
                             continue;

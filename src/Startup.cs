@@ -46,7 +46,7 @@ namespace RROnlineInstaller
                 Log.LogWrite(m_log, LogType.FILE, "Normal", $"OSVersion : {myComputer.Info.OSVersion}");
                 Log.LogWrite(m_log, LogType.FILE, "Normal", $".net framework version : {Environment.Version.ToString()}");
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
 
             for (int i = 0; i < args.Length; i++)
             {
@@ -265,7 +265,7 @@ namespace RROnlineInstaller
                                 }
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         return new System.Windows.Media.FontFamily();
                     }
