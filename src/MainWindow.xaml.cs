@@ -274,7 +274,7 @@ namespace RROnlineInstaller
         {
             // A new timer is made on every start, retries included, because every failure path
             // disposes the last one before showing the error page. It adds 1 each second.
-            timerFakeProcessForCopyFile = new Timer(timerIncreaseProgress, null, 1000, 1000);
+            timerFakeProgress = new Timer(timerIncreaseProgress, null, 1000, 1000);
 
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
@@ -299,7 +299,7 @@ namespace RROnlineInstaller
                 catch (Exception)
                 {
                     WriteLog("SteamVr doesn't exist.");
-                    timerFakeProcessForCopyFile.Dispose();
+                    timerFakeProgress.Dispose();
                     this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                     {
                         int[] ar_Button = new int[] { 102 };
@@ -331,7 +331,7 @@ namespace RROnlineInstaller
             }
             catch (Exception)
             {
-                timerFakeProcessForCopyFile.Dispose();
+                timerFakeProgress.Dispose();
                 this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
                     int[] ar_Button = new int[] { 3 };
@@ -404,7 +404,7 @@ namespace RROnlineInstaller
                 catch (Exception)
                 {
                     WriteLog(String.Format("Fail to download. [ExitCode:{0}]", nExitCode));
-                    timerFakeProcessForCopyFile.Dispose();
+                    timerFakeProgress.Dispose();
                     this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                     {
                         // Updater exit codes 3 and 5 are handled as network failures, which get a
@@ -446,7 +446,7 @@ namespace RROnlineInstaller
             catch (Exception)
             {
                 WriteLog("Fail to download.");
-                timerFakeProcessForCopyFile.Dispose();
+                timerFakeProgress.Dispose();
                 this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
                     SetErrorMessage(Startup.LoadLanguage("ErrorPanelDownloadFailed"));
@@ -505,7 +505,7 @@ namespace RROnlineInstaller
             catch (Exception)
             {
                 WriteLog("Fail to launch RRUpdateManager.");
-                timerFakeProcessForCopyFile.Dispose();
+                timerFakeProgress.Dispose();
                 this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
                     SetErrorMessage(Startup.LoadLanguage("ErrorPanelDownloadFailed"));
@@ -549,7 +549,7 @@ namespace RROnlineInstaller
                 WriteLog("[Copy ActiveCode.ini] " + e.ToString());
             }
 
-            timerFakeProcessForCopyFile.Dispose();
+            timerFakeProgress.Dispose();
             ChangePanel(StepPanelEnum.Finished_Page);
         }
 
@@ -800,7 +800,7 @@ namespace RROnlineInstaller
 
         private int m_nProgress = 0;
         bool m_bUserConfirmSkipSteamVRCheck = false;
-        private Timer timerFakeProcessForCopyFile = null;
+        private Timer timerFakeProgress = null;
         /// <summary>
         /// The stored value is set right away and the bar is updated on the UI thread. This lets
         /// the timer callback add 1 to the latest value from any thread.
